@@ -1,0 +1,34 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Torveto
+{
+    // 灵动岛（WidgetKit + ActivityKit）桥接。
+    public static class LiveActivityService
+    {
+        /// <summary>
+        /// Entry points are resolved from the statically linked native code ("__Internal"). Each
+        /// returns whether the native side accepted the call.
+        /// </summary>
+        [DllImport("__Internal", EntryPoint = "torveto_live_activity_start")]
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static extern bool NativeStart(string json);
+
+        [DllImport("__Internal", EntryPoint = "torveto_live_activity_update")]
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static extern bool NativeUpdate(string json);
+
+        [DllImport("__Internal", EntryPoint = "torveto_live_activity_end")]
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static extern bool NativeEnd(string id, string json);
+
+        /// <summary>
+        /// Always reports true; nothing here checks the OS version or user settings.
+        /// </summary>
+        public static bool Supported
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => true;
+        }
+    }
+}
