@@ -30,5 +30,22 @@ namespace Torveto
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => true;
         }
+
+        public static bool Start(string id, string title, string subtitle, string kind, double? progress)
+            => NativeStart(Json(id, title, subtitle, kind, progress));
+
+        public static bool Update(string id, string title, string subtitle, string kind, double? progress)
+            => NativeUpdate(Json(id, title, subtitle, kind, progress));
+
+        public static bool End(string id, string title, string subtitle, string kind, double? progress)
+            => NativeEnd(id, Json(id, title, subtitle, kind, progress));
+
+        /// <summary>
+        /// One JSON object with the fields the native side reads; non-ASCII text is kept as is.
+        /// </summary>
+        static string Json(string id, string title, string subtitle, string kind, double? progress)
+            => System.Text.Json.JsonSerializer.Serialize(
+                new { id, title, subtitle, kind, progress },
+                new System.Text.Json.JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
     }
 }

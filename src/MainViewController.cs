@@ -173,6 +173,8 @@ namespace Torveto
         internal void OnPageLoaded()
         {
             _pageLoaded = true;
+            if (!_notificationAlertShown)
+                UNUserNotificationCenter.Current.GetNotificationSettings(s => BeginInvokeOnMainThread(() => OnNotificationStatus(s.AuthorizationStatus)));
 
             // iOS 无原生菜单栏，改用 JS 注入一个浮动「设置」按钮
             var setupText = L.Text("设置");
@@ -369,7 +371,7 @@ namespace Torveto
         {
             // Runs on the main thread and sets the flag before the first await, so a repeat
             // message during the permission prompt returns here.
-            if (_recorder != null || _recordingPermissionPending || _bridge == null) return;
+            if (_recorder is { IsRecording: true } || _recordingPermissionPending || _bridge == null) return;
             _recordingPermissionPending = true;
             try
             {
