@@ -57,7 +57,9 @@ sealed class AppRun : IDisposable
         lock (Host.Log) throw new Xunit.Sdk.XunitException($"no line with \"{text}\" in:\n{string.Join("\n", Host.Log)}");
     }
 
-    public bool Printed(string text) { lock (Host.Log) return Host.Log.Any(l => l.Contains(text)); }
+    public static string[] Log { get { lock (Host.Log) return Host.Log.ToArray(); } }
+
+    public bool Printed(string text) => Log.Any(l => l.Contains(text));
 
     public void Dispose()
     {

@@ -1,4 +1,3 @@
-using ObjCRuntime;
 using Xunit;
 
 namespace Torveto.Tests;
@@ -25,7 +24,7 @@ public class NotificationTests
             app.WaitFor("alert \"推送已关闭\"");
             app.Type("tap 好的", $"link {page}", "alert again");
             app.WaitFor("alert \"提示\": again");
-            Assert.Single(Host.Log.Where(l => l.Contains("推送已关闭")));
+            Assert.Single(AppRun.Log, l => l.Contains("推送已关闭"));
         }
     }
 
@@ -73,7 +72,7 @@ public class NotificationTests
             using var app = new AppRun();
             app.WaitFor($"notification torveto-soon \"T-soon\" \"note\" at {now.AddHours(1):yyyy-MM-dd HH:mm:ss}");
             app.WaitFor($"notification torveto-{longId[..40]} \"T-{longId}\" \"T-{longId}\" at", fromStart: true);
-            Assert.DoesNotContain(Host.Log, l => l.Contains("T-far") || l.Contains("T-past") || l.Contains("T-off") || l.Contains("T-daily"));
+            Assert.DoesNotContain(AppRun.Log, l => l.Contains("T-far") || l.Contains("T-past") || l.Contains("T-off") || l.Contains("T-daily"));
         }
         finally { File.Delete(Path.Combine(AppRun.Workspace, "reminders.json")); }
     }

@@ -1,4 +1,3 @@
-using ObjCRuntime;
 using Xunit;
 
 namespace Torveto.Tests;
@@ -71,11 +70,11 @@ public class RecordingAndWatchTests
         app.Type("watch-reachable off", "watch {\"type\":\"live-start\"}", $"watch-audio {Speech}", "watch {\"type\":\"live-end\"}");
         app.WaitFor("to watch (application context): {transcript: ");
         app.WaitFor("transcript saved");
-        var mark = Host.Log.Count;
+        var mark = AppRun.Log.Length;
         app.Type("watch-reachable on", "watch {\"type\":\"live-start\"}", $"watch-audio {Silence}", "watch {\"type\":\"live-end\"}");
         app.WaitFor("live transcription: no speech");
         Assert.Equal(before + 2, Transcripts("watch-live-").Length);
-        Assert.DoesNotContain(Host.Log.Skip(mark), l => l.StartsWith("to watch"));
+        Assert.DoesNotContain(AppRun.Log.Skip(mark), l => l.StartsWith("to watch"));
     }
 
     [Fact]
@@ -91,6 +90,6 @@ public class RecordingAndWatchTests
         app.Type($"watch-file {Silence}");
         app.WaitFor("watch file: no speech");
         Assert.Equal(before + 1, Transcripts("watch-2").Length);
-        Assert.Single(Host.Log.Where(l => l.Contains("type: transcript")));
+        Assert.Single(AppRun.Log, l => l.Contains("type: transcript"));
     }
 }

@@ -1,5 +1,4 @@
 using System.Globalization;
-using ObjCRuntime;
 using Xunit;
 
 namespace Torveto.Tests;
@@ -80,7 +79,7 @@ public class WorkspaceTests
         app.WaitFor("alert \"提示\": 屏幕录制仅在在线会议中可用。 [OK]");
         app.Type("tap OK", "{\"type\":\"data-dir\"}");
         app.WaitFor($"alert \"工作区位置\": {AppRun.Workspace} [OK]");
-        Assert.Single(Host.Log.Where(l => l.Contains("share sheet")));
+        Assert.Single(AppRun.Log, l => l.Contains("share sheet"));
     }
 
     [Fact]
