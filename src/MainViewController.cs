@@ -224,7 +224,8 @@ namespace Torveto
             {
                 // Invalid JSON or a property of the wrong type throws, and the outer catch drops
                 // the message. Unknown types and js-log are ignored.
-                var data = System.Text.Json.JsonDocument.Parse(json).RootElement;
+                using var doc = System.Text.Json.JsonDocument.Parse(json);
+                var data = doc.RootElement;
                 var type = data.TryGetProperty("type", out var t) ? t.GetString() : null;
                 if (type == "open-external" && data.TryGetProperty("url", out var url))
                 {
@@ -528,6 +529,9 @@ namespace Torveto
 
             public override void DidFailNavigation(WKWebView webView, WKNavigation navigation, NSError error)
             {
+                // A navigation interrupted by a newer one (e.g. a reload while loading) is cancelled,
+                // not failed; the newer one reports its own outcome.
+                if (error?.Code == (nint)NSUrlError.Cancelled) return;
                 _owner.OnNavigationFailed(error?.LocalizedDescription ?? "导航失败");
             }
 
@@ -535,6 +539,7 @@ namespace Torveto
             {
                 // A provisional failure means nothing was received, typically because the local
                 // server is not reachable.
+                if (error?.Code == (nint)NSUrlError.Cancelled) return;
                 _owner.OnNavigationFailed(error?.LocalizedDescription ?? "无法连接本机服务");
             }
         }

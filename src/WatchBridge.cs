@@ -65,7 +65,11 @@ public sealed partial class WatchBridge : WCSessionDelegate
         => HandleMessage(session, message);
 
     public override void DidReceiveMessage(WCSession session, NSDictionary<NSString, NSObject> message, WCSessionReplyHandler replyHandler)
-        => HandleMessage(session, message);
+    {
+        HandleMessage(session, message);
+        // 手表等回复，否则它的发送会超时报错
+        replyHandler(new NSDictionary<NSString, NSObject>());
+    }
 
     // 实现基类虚拟方法 [Export("session:didReceiveMessageData:")]：binding 的 `new` 重声明没有 trampoline，
     // 基类 callback_48 转发不到 C#，手表实时转写直接丢包。

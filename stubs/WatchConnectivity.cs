@@ -55,16 +55,18 @@ public sealed class WCSession : NSObject
         return true;
     }
 
-    /// <summary>A typed line from the watch: watch JSON, watch-audio FILE, watch-file FILE, watch-reachable on|off, watch-switch.</summary>
+    /// <summary>A typed line from the watch: watch JSON, watch-ask JSON, watch-audio FILE, watch-file FILE, watch-reachable on|off, watch-switch.</summary>
     internal void Typed(string line)
     {
         var (verb, arg) = line.IndexOf(' ') is var i and > 0 ? (line[..i], line[(i + 1)..]) : (line, "");
-        if (verb == "watch")
+        if (verb is "watch" or "watch-ask")
         {
             var message = new NSMutableDictionary<NSString, NSObject>();
             foreach (var p in JsonDocument.Parse(arg).RootElement.EnumerateObject())
                 message[new NSString(p.Name)] = new NSString(p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString()! : p.Value.GetRawText());
-            Delegate?.DidReceiveMessage(this, message);
+            // watch-ask：手表发送时带回复处理，等手机回复
+            if (verb == "watch") Delegate?.DidReceiveMessage(this, message);
+            else Delegate?.DidReceiveMessage(this, message, reply => Host.Print($"watch got reply {reply}"));
         }
         else if (verb == "watch-audio")
         {

@@ -55,6 +55,7 @@ public class WKUIDelegate : NSObject
 public class WKWebView(CGRect frame, WKWebViewConfiguration configuration) : UIView(frame)
 {
     static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(30) };
+    CancellationTokenSource? _loading;
 
     public WKWebViewConfiguration Configuration { get; } = configuration;
     public bool Opaque { get; set; } = true;
@@ -88,12 +89,20 @@ public class WKWebView(CGRect frame, WKWebViewConfiguration configuration) : UIV
     async Task FetchAsync(NSUrl url)
     {
         var navigation = new WKNavigation();
+        // 新的导航打断仍在加载的上一个，后者以 NSURLErrorCancelled 失败
+        _loading?.Cancel();
+        var loading = _loading = new CancellationTokenSource();
         try
         {
-            using var response = await Http.GetAsync(url.ToString());
-            var body = await response.Content.ReadAsStringAsync();
+            using var response = await Http.GetAsync(url.ToString(), loading.Token);
+            var body = await response.Content.ReadAsStringAsync(loading.Token);
             Host.Print($"page loaded {url} ({(int)response.StatusCode}, {body.Length} chars)");
             NavigationDelegate?.DidFinishNavigation(this, navigation);
+        }
+        catch (OperationCanceledException) when (loading.IsCancellationRequested)
+        {
+            Host.Print($"page cancelled {url}");
+            NavigationDelegate?.DidFailProvisionalNavigation(this, navigation, new NSError("cancelled", (nint)NSUrlError.Cancelled));
         }
         catch (Exception e)
         {

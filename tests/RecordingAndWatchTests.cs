@@ -71,7 +71,8 @@ public class RecordingAndWatchTests
         app.WaitFor("to watch (application context): {transcript: ");
         app.WaitFor("transcript saved");
         var mark = AppRun.Log.Length;
-        app.Type("watch-reachable on", "watch {\"type\":\"live-start\"}", $"watch-audio {Silence}", "watch {\"type\":\"live-end\"}");
+        app.Type("watch-reachable on", "watch-ask {\"type\":\"live-start\"}", $"watch-audio {Silence}", "watch {\"type\":\"live-end\"}");
+        app.WaitFor("watch got reply {}");
         app.WaitFor("live transcription: no speech");
         Assert.Equal(before + 2, Transcripts("watch-live-").Length);
         Assert.DoesNotContain(AppRun.Log.Skip(mark), l => l.StartsWith("to watch"));

@@ -87,9 +87,12 @@ public class WorkspaceTests
     {
         using var app = new AppRun();
         app.WaitFor("script evaluated");
+        app.Type($"link {DesktopPresenterSetup.PresenterUrl}", $"link {DesktopPresenterSetup.PresenterUrl}");
+        app.WaitFor("page cancelled");
         app.Type("link http://127.0.0.1:1/");
         app.WaitFor("page failed http://127.0.0.1:1/");
         app.WaitFor($"alert \"工作区启动失败\": ");
+        Assert.Single(AppRun.Log, l => l.Contains("工作区启动失败"));
         Assert.True(app.Printed($"日志：{DesktopPresenterSetup.LogDir()} / 目录：{AppRun.Workspace}"));
     }
 
