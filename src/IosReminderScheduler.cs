@@ -17,7 +17,6 @@ namespace Torveto
         private static Timer? _timer;
         private static readonly object _gate = new();
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Start()
         {
             lock (_gate)
@@ -30,7 +29,6 @@ namespace Torveto
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Stop()
         {
             lock (_gate)
@@ -40,7 +38,6 @@ namespace Torveto
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void SafeReconcile()
         {
             // Timer callbacks arrive on a thread-pool thread, so reconcile is handed to the main
@@ -48,7 +45,6 @@ namespace Torveto
             NSRunLoop.Main.InvokeOnMainThread(() => Reconcile());
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Reconcile()
         {
             lock (_gate)

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Torveto
@@ -11,15 +10,12 @@ namespace Torveto
         /// returns whether the native side accepted the call.
         /// </summary>
         [DllImport("__Internal", EntryPoint = "torveto_live_activity_start")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static extern bool NativeStart(string json);
 
         [DllImport("__Internal", EntryPoint = "torveto_live_activity_update")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static extern bool NativeUpdate(string json);
 
         [DllImport("__Internal", EntryPoint = "torveto_live_activity_end")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static extern bool NativeEnd(string id, string json);
 
         /// <summary>
@@ -27,7 +23,6 @@ namespace Torveto
         /// </summary>
         public static bool Supported
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => true;
         }
 

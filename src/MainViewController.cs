@@ -501,7 +501,6 @@ namespace Torveto
             readonly MainViewController _owner;
             public LocalNavigationDelegate(MainViewController owner) { _owner = owner; }
 
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override void DecidePolicy(WKWebView webView, WKNavigationAction navigationAction, Action<WKNavigationActionPolicy> decisionHandler)
             {
                 // 仅允许加载本机 presenter；其余 URL 交给系统浏览器
@@ -549,7 +548,6 @@ namespace Torveto
             readonly MainViewController _owner;
             public LocalUiDelegate(MainViewController owner) { _owner = owner; }
 
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override void RunJavaScriptAlertPanel(WKWebView webView, string message, WKFrameInfo frame, Action completionHandler)
             {
                 // WebKit needs the completion handler called once; the only button calls it.
@@ -559,7 +557,6 @@ namespace Torveto
                 _owner.PresentViewController(alert, true, null);
             }
 
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override void RunJavaScriptConfirmPanel(WKWebView webView, string message, WKFrameInfo frame, Action<bool> completionHandler)
             {
                 // Cancel reports false to the page's confirm().
@@ -571,7 +568,6 @@ namespace Torveto
                 _owner.PresentViewController(alert, true, null);
             }
 
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             [Obsolete("WKUIDelegate text input is obsolete; kept for iOS 15 compatibility.")]
             public override void RunJavaScriptTextInputPanel(WKWebView webView, string prompt, string defaultText, WKFrameInfo frame, Action<string> completionHandler)
             {
