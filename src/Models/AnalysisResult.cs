@@ -6,11 +6,11 @@ namespace Torveto.Models;
 /// </summary>
 public class AnalysisResult
 {
-    public Torveto.Models.MessageCategory Category { get; set; }
+    public MessageCategory Category { get; set; }
 
     public double Confidence { get; set; }
 
-    public System.Collections.Generic.List<string> Tags { get; set; }
+    public List<string> Tags { get; set; }
 
-    public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> Entities { get; set; }
+    public Dictionary<string, List<string>> Entities { get; set; }
 }

@@ -9,55 +9,55 @@ namespace Torveto.Models;
 /// </summary>
 public class CollectedMessage
 {
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Id")]
+    [JsonPropertyName("Id")]
     public string Id { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Type")]
-    public Torveto.Models.MessageType Type { get; set; }
+    [JsonPropertyName("Type")]
+    public MessageType Type { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Source")]
+    [JsonPropertyName("Source")]
     public string Source { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("SourceId")]
+    [JsonPropertyName("SourceId")]
     public string SourceId { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("From")]
+    [JsonPropertyName("From")]
     public string From { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("To")]
+    [JsonPropertyName("To")]
     public string To { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Subject")]
+    [JsonPropertyName("Subject")]
     public string Subject { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Body")]
+    [JsonPropertyName("Body")]
     public string Body { get; set; }
 
     /// <summary>
     /// DateTimeOffset keeps the UTC offset, so OccurredAt and CollectedAt round-trip with their
     /// original offsets.
     /// </summary>
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("OccurredAt")]
-    public System.DateTimeOffset OccurredAt { get; set; }
+    [JsonPropertyName("OccurredAt")]
+    public DateTimeOffset OccurredAt { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("CollectedAt")]
-    public System.DateTimeOffset CollectedAt { get; set; }
+    [JsonPropertyName("CollectedAt")]
+    public DateTimeOffset CollectedAt { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Status")]
-    public Torveto.Models.MessageStatus Status { get; set; }
+    [JsonPropertyName("Status")]
+    public MessageStatus Status { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Attachments")]
-    public System.Collections.Generic.List<string> Attachments { get; set; }
+    [JsonPropertyName("Attachments")]
+    public List<string> Attachments { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Category")]
-    public Torveto.Models.MessageCategory Category { get; set; }
+    [JsonPropertyName("Category")]
+    public MessageCategory Category { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Tags")]
-    public System.Collections.Generic.List<string> Tags { get; set; }
+    [JsonPropertyName("Tags")]
+    public List<string> Tags { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Entities")]
-    public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> Entities { get; set; }
+    [JsonPropertyName("Entities")]
+    public Dictionary<string, List<string>> Entities { get; set; }
 
-    [System.Text.Json.Serialization.JsonPropertyNameAttribute("Metadata")]
-    public System.Collections.Generic.Dictionary<string, string> Metadata { get; set; }
+    [JsonPropertyName("Metadata")]
+    public Dictionary<string, string> Metadata { get; set; }
 }
