@@ -20,8 +20,8 @@ public sealed class HostBridge : WKScriptMessageHandler
     /// <summary>
     /// Raised with each message body, the JSON string the page posted.
     /// </summary>
-    public event Action<string>? LogMessageReceived;
+    public event Action<string>? MessageReceived;
 
     public override void DidReceiveScriptMessage(WKUserContentController userContentController, WKScriptMessage message)
-        => LogMessageReceived?.Invoke(message.Body.ToString() ?? "");
+        => MessageReceived?.Invoke(message.Body.ToString() ?? "");
 }

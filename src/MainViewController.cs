@@ -75,7 +75,7 @@ namespace Torveto
             var config = DesktopPresenterSetup.BuildConfiguration();
             _bridge = new HostBridge(dataDir: DesktopPresenterSetup.PresenterHome());
             // OnHostMessage always runs on the main thread, because it touches UIKit.
-            _bridge.LogMessageReceived += json => BeginInvokeOnMainThread(() => OnHostMessage(json));
+            _bridge.MessageReceived += json => BeginInvokeOnMainThread(() => OnHostMessage(json));
             config.UserContentController.AddScriptMessageHandler(_bridge, HostBridge.MessageName);
 
             var consoleProxy = new WKUserScript(
@@ -248,13 +248,12 @@ namespace Torveto
                             var lonD = lon.GetDouble();
                             // Invariant culture keeps "." as the decimal separator in any locale,
                             // e.g. ll=48.85,2.35 rather than 48,85,2,35.
-                            var url2 = $"http://maps.apple.com/?ll={latD.ToString(System.Globalization.CultureInfo.InvariantCulture)},{lonD.ToString(System.Globalization.CultureInfo.InvariantCulture)}";
-                            OpenExternal(url2);
+                            OpenExternal($"http://maps.apple.com/?ll={latD.ToString(System.Globalization.CultureInfo.InvariantCulture)},{lonD.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
                         }
                         else if (data.TryGetProperty("query", out var q) && q.GetString() is { Length: > 1 } query)
                         {
                             // Escaping keeps spaces, "&" and "=" inside the q value.
-                            var safeQ = System.Uri.EscapeDataString(query);
+                            var safeQ = Uri.EscapeDataString(query);
                             OpenExternal($"http://maps.apple.com/?q={safeQ}");
                         }
                         else
@@ -272,8 +271,8 @@ namespace Torveto
                 {
                     // A notification is posted only when a title is present. A missing body
                     // becomes empty.
-                    var title = data.TryGetProperty("title", out var tn) ? tn.GetString() : null;
-                    var body = data.TryGetProperty("body", out var ln) ? ln.GetString() : null;
+                    var title = data.TryGetProperty("title", out var ti) ? ti.GetString() : null;
+                    var body = data.TryGetProperty("body", out var bo) ? bo.GetString() : null;
                     // 通知提醒（JS 调度的到期提醒）由原生层推送为系统通知
                     if (title != null)
                         ReminderBackground.Notify(title, body ?? "");
@@ -285,10 +284,10 @@ namespace Torveto
                 )
                 {
                     // 灵动岛（WidgetKit）桥接：由原生调用 ActivityKit
-                    var id = data.TryGetProperty("id", out var iv) && iv.ValueKind == System.Text.Json.JsonValueKind.String ? iv.GetString()! : System.Guid.NewGuid().ToString("N")[..8];
+                    var id = data.TryGetProperty("id", out var iv) && iv.ValueKind == System.Text.Json.JsonValueKind.String ? iv.GetString()! : Guid.NewGuid().ToString("N")[..8];
                     var title = data.TryGetProperty("title", out var ti) ? ti.GetString() ?? "" : "";
                     var subtitle = data.TryGetProperty("subtitle", out var su) ? su.GetString() ?? "" : "";
-                    var kind = data.TryGetProperty("kind", out var kg) ? kg.GetString() ?? "countdown" : "countdown";
+                    var kind = data.TryGetProperty("kind", out var ki) ? ki.GetString() ?? "countdown" : "countdown";
                     // The id falls back to 8 hex characters from a new GUID when absent or not a
                     // string. kind defaults to "countdown", and progress is passed only when it is
                     // a JSON number.
@@ -328,7 +327,7 @@ namespace Torveto
                 }
                 else if (type == "js-error")
                 {
-                    System.Diagnostics.Debug.WriteLine("[presenter-js-error] " + (data.TryGetProperty("message", out var m) ? m.GetString() : ""));
+                    Debug.WriteLine("[presenter-js-error] " + (data.TryGetProperty("message", out var m) ? m.GetString() : ""));
                 }
             }
             catch
@@ -408,12 +407,11 @@ namespace Torveto
 
         void ShowDataDir()
         {
-            var path = DesktopPresenterSetup.PresenterHome();
-            var shortPath = path; // 应用内沙盒路径不需脱敏
+            var path = DesktopPresenterSetup.PresenterHome(); // 应用内沙盒路径不需脱敏
             var action = UIAlertAction.Create("OK", UIAlertActionStyle.Default, null);
             var alert = UIAlertController.Create(
                 L.Text("工作区位置"),
-                shortPath,
+                path,
                 UIAlertControllerStyle.Alert);
             alert.AddAction(action);
             PresentViewController(alert, true, null);
