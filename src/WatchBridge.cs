@@ -7,7 +7,7 @@ using WatchConnectivity;
 
 namespace Torveto;
 
-/// <summary>手机 WatchConnectivity 桥。★ 转写只民主地走 Speech/本机转写（SpeechTranscriber·
+/// <summary>手机 WatchConnectivity 桥。转写只走 Speech/本机转写（SpeechTranscriber·
 /// Apple SpeechAnalyzer · iOS 26+），Apple Intelligence 离线只补全（Foundation-Intelligence-AI
 /// 分支）——与 Android 手机端一致、转写引擎同一条路。录音用 AVAudioRecorder（稳）而非 AVAudioEngine
 /// （噪声主因 + 崩）；无识别文本则不出不存（决策回归 2026-06-24，旧版 WhisperKit 已拆）。
@@ -21,7 +21,7 @@ public sealed partial class WatchBridge : WCSessionDelegate
 
     WCSession? _session;
 
-    // 手机端实时转写（路2）：把收到的手表 PCM 直接送本机 SpeechTranscriber 转写，
+    // 手机端实时转写：把收到的手表 PCM 直接送本机 SpeechTranscriber 转写，
     // 再把「手机端识别文本」回推手表（与 Android 手机一致；手表自身不转写）。
     // _live* 字段由 WC 线程 + livePump 线程并发读写，统一锁 _liveGate；
     // session/channel 一并做成局部变量传入闭包，避免 livePump 读 _session/_liveAudio 时被
@@ -75,7 +75,7 @@ public sealed partial class WatchBridge : WCSessionDelegate
     // 基类 callback_48 转发不到 C#，手表实时转写直接丢包。
     public override void DidReceiveMessageData(WCSession session, NSData data) => HandleAudio(session, data);
 
-    // ★ 手机端转写（路2）：把「手机端识别文本」推手表（"transcript" / "draft"）；
+    // 手机端转写：把「手机端识别文本」推手表（"transcript" / "draft"）；
     // 手表不可达时退回 applicationContext。
     static void SendToWatch(WCSession session, string type, string text)
     {
